@@ -1,5 +1,6 @@
 using System.Runtime.InteropServices;
 using System.Security;
+using MDaemon;
 
 internal unsafe partial class Module
 {
@@ -51,6 +52,25 @@ internal unsafe partial class Module
     [SuppressUnmanagedCodeSecurity, DllImport("MDaemon.api", CharSet=CharSet.Ansi, CallingConvention=CallingConvention.Cdecl)]
     public static extern unsafe int nl(void* target, uint length, void* source);
 
+    [SuppressUnmanagedCodeSecurity, DllImport("MDUSER.dll", CharSet=CharSet.Ansi, CallingConvention=CallingConvention.Cdecl)]
+    public static extern unsafe void MD_InitDomainInfo(MD_Domain* record, string name);
+
+    /// <summary>
+    /// Returns INVALID_HANDLE_VALUE (-1) when the server has no user with that address.
+    /// </summary>
+    [SuppressUnmanagedCodeSecurity, DllImport("MDUSER.dll", CharSet=CharSet.Ansi, CallingConvention=CallingConvention.Cdecl)]
+    public static extern nint MD_GetByEmail(string email);
+
+    [SuppressUnmanagedCodeSecurity, DllImport("MDUSER.dll", CharSet=CharSet.Ansi, CallingConvention=CallingConvention.Cdecl)]
+    public static extern unsafe int MD_GetUserInfo(nint handle, MD_UserInfo* record);
+
+    [SuppressUnmanagedCodeSecurity, DllImport("MDUSER.dll", CharSet=CharSet.Ansi, CallingConvention=CallingConvention.Cdecl)]
+    public static extern void MD_GetFree(nint handle);
+
+    public static unsafe HINSTANCE__* hMDUSER;
+    public static unsafe HINSTANCE__* hMDLIST;
+    public static bool MDUserDllLoaded;
+
     /// <summary>
     /// The loaded flag is cleared before the handle is released, so a failure in FreeLibrary still
     /// leaves the state marked as not loaded. Calling this twice is harmless because the handle is
@@ -79,3 +99,7 @@ internal unsafe partial class Module
        }
     }
 }
+
+internal struct HINSTANCE__ { public int unused; }
+internal struct HKEY__ { public int unused; }
+internal struct HWND__ { public int unused; }

@@ -87,6 +87,16 @@ namespace MDaemon
         public cDomain() { cHelper.LoadMdUserDllOnce(); Load(null); }
 
         /// <summary>
+        /// Reads the named domain's record from the server; null reads its default domain.
+        /// </summary>
+        public unsafe void Load(string s_Name)
+        {
+           MD_Domain k_Domain;
+           Module.MD_InitDomainInfo(&k_Domain, s_Name);
+           CopyToManaged(&k_Domain);
+        }
+
+        /// <summary>
         /// Each fixed array is read up to its first zero byte; a name that fills all 46 bytes with
         /// no terminator would be read past the array.
         /// </summary>

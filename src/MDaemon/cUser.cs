@@ -256,6 +256,37 @@ namespace MDaemon
 
 
         /// <summary>
+        /// Opens the record of the user with this address; the handle stays open until Close. The
+        /// user library must be loaded before Open is compiled, since Mono binds its imports then.
+        /// </summary>
+        public cUser(string s_Email) { cHelper.LoadMdUserDllOnce(); Open(s_Email); }
+
+        unsafe void Open(string s_Email)
+        {
+           mh_Handle = Module.MD_GetByEmail(s_Email);
+           if (mh_Handle == -1)
+           {
+              mh_Handle = 0;
+              throw new Exception("The server has no user " + s_Email);
+           }
+           MD_UserInfo k_User;
+           Module.MD_GetUserInfo(mh_Handle, &k_User);
+           CopyToManaged(&k_User);
+        }
+
+        /// <summary>
+        /// Releases the native handle once; with no handle open it does nothing.
+        /// </summary>
+        public void Close()
+        {
+           if (mh_Handle != 0)
+           {
+              Module.MD_GetFree(mh_Handle);
+              mh_Handle = 0;
+           }
+        }
+
+        /// <summary>
         /// Each string field is read up to its first zero byte, so every native array must hold a
         /// terminator within its length.
         /// </summary>
