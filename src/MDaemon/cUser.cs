@@ -257,7 +257,8 @@ namespace MDaemon
 
         /// <summary>
         /// Opens the record of the user with this address; the handle stays open until Close. The
-        /// user library must be loaded before Open is compiled, since Mono binds its imports then.
+        /// user library must be loaded before Open is compiled, since Mono binds a method's
+        /// imports when it compiles that method.
         /// </summary>
         public cUser(string s_Email) { cHelper.LoadMdUserDllOnce(); Open(s_Email); }
 
