@@ -77,7 +77,7 @@ static int read_record(const char *name, const struct field *fields, char *recor
 {
    Dl_info info;
    char path[4096], line[1024];
-   int inside = 0, found = 0;
+   int found = 0;
    FILE *file;
 
    dladdr((void *)read_record, &info);
@@ -92,10 +92,10 @@ static int read_record(const char *name, const struct field *fields, char *recor
          if (found)
             break;
          end[-1] = 0;
-         inside = found = name && *name ? strcmp(line + 1, name) == 0 : !strchr(line + 1, '@');
+         found = name && *name ? strcmp(line + 1, name) == 0 : !strchr(line + 1, '@');
          if (found && record)
             set(record, &fields[0], line + 1);
-      } else if (inside && record && (value = strchr(line, '='))) {
+      } else if (found && record && (value = strchr(line, '='))) {
          *value++ = 0;
          for (const struct field *field = fields; field->key; field++)
             if (strcmp(field->key, line) == 0)
