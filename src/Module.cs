@@ -8,7 +8,7 @@ internal unsafe partial class Module
     /// The native helpers hand back memory that must be released through this import and not
     /// through the managed heap; pair every pointer they return with exactly one call.
     /// </summary>
-    [SuppressUnmanagedCodeSecurity, DllImport("KERNEL32.dll", CallingConvention=CallingConvention.StdCall)]
+    [SuppressUnmanagedCodeSecurity, DllImport("msvcrt.dll", EntryPoint="free", CallingConvention=CallingConvention.Cdecl)]
     public static extern unsafe void delete(void* pointer);
 
     [SuppressUnmanagedCodeSecurity, DllImport("msvcrt.dll", CharSet=CharSet.Ansi, CallingConvention=CallingConvention.Cdecl)]
@@ -18,7 +18,7 @@ internal unsafe partial class Module
     /// Memory from this allocator is passed to native calls as a raw buffer. It is not zeroed here,
     /// so callers must write a terminator before reading it as a string.
     /// </summary>
-    [SuppressUnmanagedCodeSecurity, DllImport("msvcrt.dll", CharSet=CharSet.Ansi, CallingConvention=CallingConvention.Cdecl)]
+    [SuppressUnmanagedCodeSecurity, DllImport("msvcrt.dll", CharSet=CharSet.Ansi, EntryPoint="malloc", CallingConvention=CallingConvention.Cdecl)]
     public static extern unsafe void* @new(uint size);
 
     [SuppressUnmanagedCodeSecurity, DllImport("KERNEL32.dll", CallingConvention=CallingConvention.StdCall)]

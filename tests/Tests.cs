@@ -81,6 +81,14 @@ namespace MDaemon.Tests
         }
 
         [Fact]
+        public unsafe void ReleaseNativeMemory()
+        {
+           void* p_Buffer = Module.@new(16);
+           Assert.True(p_Buffer != null);
+           Module.delete(p_Buffer);
+        }
+
+        [Fact]
         public void DomainFlagsKeepEveryBit()
         {
            cDomain k_Domain = new cDomain();
