@@ -83,9 +83,9 @@ namespace MDaemon.Tests
         [Fact]
         public unsafe void ReleaseNativeMemory()
         {
-           void* p_Buffer = Module.@new(16);
-           Assert.True(p_Buffer != null);
-           Module.delete(p_Buffer);
+           void* pk_Buffer = Module.@new(16);
+           Assert.True(pk_Buffer != null);
+           Module.delete(pk_Buffer);
         }
 
         [Fact]
