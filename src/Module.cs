@@ -8,8 +8,8 @@ internal unsafe partial class Module
     /// The native helpers hand back memory that must be released through this import and not
     /// through the managed heap; pair every pointer they return with exactly one call.
     /// </summary>
-    [SuppressUnmanagedCodeSecurity, DllImport("msvcrt.dll", EntryPoint="free", CallingConvention=CallingConvention.Cdecl)]
-    public static extern unsafe void delete(void* pointer);
+    [SuppressUnmanagedCodeSecurity, DllImport("msvcrt.dll", CallingConvention=CallingConvention.Cdecl)]
+    public static extern unsafe void free(void* pointer);
 
     [SuppressUnmanagedCodeSecurity, DllImport("msvcrt.dll", CharSet=CharSet.Ansi, CallingConvention=CallingConvention.Cdecl)]
     public static extern unsafe uint strlen(sbyte* str);
@@ -18,8 +18,8 @@ internal unsafe partial class Module
     /// Memory from this allocator is passed to native calls as a raw buffer. It is not zeroed here,
     /// so callers must write a terminator before reading it as a string.
     /// </summary>
-    [SuppressUnmanagedCodeSecurity, DllImport("msvcrt.dll", CharSet=CharSet.Ansi, EntryPoint="malloc", CallingConvention=CallingConvention.Cdecl)]
-    public static extern unsafe void* @new(uint size);
+    [SuppressUnmanagedCodeSecurity, DllImport("msvcrt.dll", CharSet=CharSet.Ansi, CallingConvention=CallingConvention.Cdecl)]
+    public static extern unsafe void* malloc(uint size);
 
     [SuppressUnmanagedCodeSecurity, DllImport("KERNEL32.dll", CallingConvention=CallingConvention.StdCall)]
     public static extern unsafe int FreeLibrary(HINSTANCE__* hLibModule);

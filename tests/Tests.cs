@@ -83,9 +83,9 @@ namespace MDaemon.Tests
         [Fact]
         public unsafe void ReleaseNativeMemory()
         {
-           void* pk_Buffer = Module.@new(16);
+           void* pk_Buffer = Module.malloc(16);
            Assert.True(pk_Buffer != null);
-           Module.delete(pk_Buffer);
+           Module.free(pk_Buffer);
         }
 
         [Fact]
