@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using Microsoft.VisualC;
 
 namespace MDaemon
 {
@@ -223,7 +222,6 @@ namespace MDaemon
         /// Forwarding values sit in the flat native record from offset 384; this class only groups
         /// them on the managed side.
         /// </summary>
-        [MiscellaneousBits(1)]
         public class kForwarding
         {
            public string Address;
@@ -233,7 +231,6 @@ namespace MDaemon
         }
         public kForwarding Forwarding;
 
-        [MiscellaneousBits(1)]
         public class kAutoResponder
         {
            public string Script;
